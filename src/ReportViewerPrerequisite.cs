@@ -47,11 +47,11 @@ namespace ReportViewer
         public override void Prepare()
         {
             // Settings are saved as Name + ".sspf" in the archive directory, next to a copy of
-            // this assembly. File.Copy throws if that file name already exists there.
+            // this assembly. A copy already there is overwritten.
             this.Configuration.Xml.Save(System.IO.Path.Combine(this.Configuration.Context.ArchiveDirectory, this.Configuration.Name + ".sspf"));
             System.IO.File.Copy(
                     System.Reflection.Assembly.GetExecutingAssembly().Location,
-                    System.IO.Path.Combine(this.Configuration.Context.ArchiveDirectory, System.IO.Path.GetFileName(System.Reflection.Assembly.GetExecutingAssembly().Location)));
+                    System.IO.Path.Combine(this.Configuration.Context.ArchiveDirectory, System.IO.Path.GetFileName(System.Reflection.Assembly.GetExecutingAssembly().Location)), true);
         }
 
         /// <summary>
@@ -97,6 +97,7 @@ namespace ReportViewer
                         // A missing or empty Install value means that edition is not counted as
                         // installed.
                         string sInstall = rTemp.GetValue("Install", string.Empty).ToString();
+                        rTemp.Close();
                         if (!string.IsNullOrEmpty(sInstall))
                         {
                             // Subkey "v10.0" becomes "10.0". The comparisons below use these
@@ -105,6 +106,7 @@ namespace ReportViewer
 
                         }
                     }
+                    rVersions.Close();
                 }
 
                 PrerequisiteStatus oPrereqStatus = new PrerequisiteStatus();

@@ -109,6 +109,7 @@ namespace ReportViewer.Tests
             try
             {
                 Host.Load(ReportViwerVersion.ReportViewer10, archive).Prepare();
+                Host.Load(ReportViwerVersion.ReportViewer10, archive).Prepare();
 
                 XmlDocument settings = new XmlDocument();
                 settings.Load(Path.Combine(archive, "reportviewer.sspf"));
