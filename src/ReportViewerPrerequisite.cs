@@ -82,11 +82,11 @@ namespace ReportViewer
                 RegistryKey rVersions = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\ReportViewer");
                 // When the ReportViewer key is absent, the loop is skipped, no version is
                 // recorded, and the result is Missing.
-                string[] sVersionKeys = rVersions != null ? rVersions.GetSubKeyNames() : new string[] { string.Empty }; ;
+                string[] sVersionKeys = rVersions != null ? rVersions.GetSubKeyNames() : new string[] { string.Empty };
                 // Sized to the subkey count, with a minimum of one. Slots for subkeys without an
                 // Install value stay null, and a null never equals a version string in the
                 // Contains checks below.
-                string[] sInstalledVersions = new string[sVersionKeys.Length > 0 ? sVersionKeys.Length : 1]; ;
+                string[] sInstalledVersions = new string[sVersionKeys.Length > 0 ? sVersionKeys.Length : 1];
                 if (rVersions != null)
                 {
                     for (int i = 0; i < sVersionKeys.Length; i++)
