@@ -36,7 +36,7 @@ namespace ReportViewer
             _downloadUrls.Add(ReportViwerVersion.ReportViewer10, "http://download.microsoft.com/download/E/A/1/EA1BF9E8-D164-4354-8959-F96843DD8F46/ReportViewer.exe");
         }
 
-        [TypeConverter(typeof(DescriptionAttributeEnumTypeConverter_MvcVersion))]
+        [TypeConverter(typeof(DescriptionAttributeEnumTypeConverter_ReportViwerVersion))]
         [Category("Check"), Description("Version of Microsoft Report Viewer to check for.")]
         public ReportViwerVersion VersionRequired
         {
@@ -167,7 +167,7 @@ namespace ReportViewer
             }
         }
 
-        private class DescriptionAttributeEnumTypeConverter_MvcVersion : DescriptionAttributeEnumTypeConverter<ReportViwerVersion>
+        private class DescriptionAttributeEnumTypeConverter_ReportViwerVersion : DescriptionAttributeEnumTypeConverter<ReportViwerVersion>
         {
         }
     }
