@@ -24,8 +24,6 @@ namespace Example
             PropertyDescriptor version = TypeDescriptor.GetProperties(prerequisite)["VersionRequired"];
             version.SetValue(prerequisite, version.Converter.ConvertFromString(args[0]));
             prerequisite.Configuration = new PrerequisiteConfiguration(prerequisite) { Name = "reportviewer" };
-            if (args.Length > 1)
-                prerequisite.Configuration.Context.ArchiveDirectory = Path.GetFullPath(args[1]);
 
             Console.WriteLine(prerequisite.Name);
             PrerequisiteStatus status = prerequisite.Status;
@@ -34,6 +32,7 @@ namespace Example
 
             if (args.Length > 1)
             {
+                prerequisite.Configuration.Context.ArchiveDirectory = Path.GetFullPath(args[1]);
                 Directory.CreateDirectory(prerequisite.Configuration.Context.ArchiveDirectory);
                 prerequisite.Prepare();
             }
